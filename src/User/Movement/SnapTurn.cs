@@ -1,0 +1,47 @@
+using UnityEngine;
+using UnityEngine.InputSystem;
+
+namespace User.Movement
+{
+    public partial class SnapTurn : MonoBehaviour
+    {
+        [SerializeField]
+        private InputActionProperty rightPrimary2DAxis;
+
+        private Player _player;
+
+        private void Start()
+        {
+            _player = GetComponentInParent<Player>();
+            rightPrimary2DAxis.action.Enable();
+            rightPrimary2DAxis.action.performed += context =>
+            {
+                Vector2 float2 = context.ReadValue<Vector2>();
+                // A turn fires only when the stick leaves the center and is pushed more sideways
+                // than vertically, so holding it gives one 45 degree turn.
+                if (_lastValue == Vector2.zero && float2 != Vector2.zero && Mathf.Abs(float2.x) > Mathf.Abs(float2.y))
+                {
+                    if (float2.x > 0)
+                    {
+                        Turn(45);
+                    }
+                    else
+                    {
+                        Turn(-45);
+                    }
+                }
+                _lastValue = float2;
+            };
+        }
+
+        private void Turn(float angle)
+        {
+            if (_player.XRRigInstance != null)
+            {
+                // Turning rotates the whole rig around world up; without a rig instance nothing
+                // happens.
+                _player.XRRigInstance.transform.Rotate(Vector3.up, angle);
+            }
+        }
+    }
+}
