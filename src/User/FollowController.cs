@@ -33,7 +33,7 @@ namespace User
 
         [Networked]
         [SerializeField]
-        private Handedness Handedness { get; set; }
+        public Handedness Handedness { get; set; }
 
         [Networked]
         [SerializeField]

@@ -63,7 +63,7 @@ namespace Utils
         }
 
         /// <returns>The closest hit</returns>
-        public static Vector3? RaycastToGround(Vector3 origin)
+        public static Vector3? RaycastToGround(this Vector3 origin)
         {
             // This mask covers every layer except Player. If no layer has that name, NameToLayer
             // returns -1, the shift gives bit 31, and layer 31 is excluded instead.

@@ -7,7 +7,7 @@ namespace Utils
     public static class SoundUtils
     {
         public static void PlayClipAtPoint(
-            AudioClip audioClip, Vector3 position, float specificVolume, IEnumerable<AudioMixerGroup> audioMixerGroups)
+            this AudioClip audioClip, Vector3 position, float specificVolume, IEnumerable<AudioMixerGroup> audioMixerGroups)
         {
             float volume = 1f;
             foreach (var mixerGroup in audioMixerGroups)

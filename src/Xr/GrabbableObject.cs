@@ -27,7 +27,7 @@ namespace Xr
         private HashSet<Hand> _collidedHands;
 
         [Networked]
-        private NetworkBool Enabled { get; set; }
+        public NetworkBool Enabled { get; set; }
 
         [Networked]
         private FollowController FollowController { get; set; }

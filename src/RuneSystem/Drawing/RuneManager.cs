@@ -45,7 +45,7 @@ namespace RuneSystem.Drawing
 
 
 
-        [Networked] public NetworkBool MayDraw { get; private set; }
+        [Networked] public NetworkBool MayDraw { get; set; }
 
         [field: SerializeField] public SpellModifier CurrentSpellModifier { get; private set; }
 
@@ -54,9 +54,9 @@ namespace RuneSystem.Drawing
         /// <summary>
         /// Ten finished runes and two in-progress strokes at most can be held at once.
         /// </summary>
-        [Networked, Capacity(10)] private NetworkLinkedList<Rune> _runes => default;
+        [Networked, Capacity(10)] private NetworkLinkedList<Rune> _runes { get; }
 
-        [Networked, Capacity(2)] private NetworkLinkedList<LineTracker> _activeTrackers => default;
+        [Networked, Capacity(2)] private NetworkLinkedList<LineTracker> _activeTrackers { get; }
 
 
 
@@ -127,7 +127,7 @@ namespace RuneSystem.Drawing
 
                     {
 
-                        Rune.SerializeCoords(@".\Assets\Resources\runes.txt", _lastRuneOriginalPositions, N: 5);
+                        Rune.SerializeCoords(@".\Assets\Resources\runes.txt", _lastRuneOriginalPositions, simplyfy: 5);
 
                     }
 

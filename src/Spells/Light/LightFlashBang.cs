@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Fusion;
-using Spells.Terrain;
+using ExtensionMethods;
 using UnityEngine;
 using UnityEngine.Audio;
 using Utils;

@@ -1,0 +1,9 @@
+namespace RuneSystem.Drawing
+{
+    public enum SpellModifier
+    {
+        Normal,
+        Strong,
+        Defensive
+    }
+}

@@ -1,0 +1,10 @@
+namespace Spells
+{
+    /// <summary>
+    /// Called before the object is despawned or destroyed.
+    /// </summary>
+    public interface IBeforeDespawn
+    {
+        void OnBeforeDespawn();
+    }
+}

@@ -1,0 +1,10 @@
+namespace Spells
+{
+    /// <summary>
+    /// Places the spell; called before Spawned, once its input authority is set.
+    /// </summary>
+    public interface ISpellInit
+    {
+        void Init();
+    }
+}

@@ -1,0 +1,9 @@
+using Fusion;
+
+namespace User
+{
+    public partial class CooldownTrigger
+    {
+        [Networked] public CooldownManager CooldownManager { get; private set; }
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace User
+{
+    public partial class FollowController
+    {
+        [SerializeField]
+        private Vector3 positionOffset;
+    }
+}

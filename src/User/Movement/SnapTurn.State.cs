@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace User.Movement
+{
+    public partial class SnapTurn
+    {
+        private Vector2 _lastValue;
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Utils
+{
+    public interface IOnChildTriggerEnter
+    {
+        void OnChildTriggerEnter(Collider other);
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Utils
+{
+    public interface IOnChildTriggerExit
+    {
+        void OnChildTriggerExit(Collider other);
+    }
+}

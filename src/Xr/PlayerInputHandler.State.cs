@@ -1,0 +1,9 @@
+using Network;
+
+namespace Xr
+{
+    public partial class PlayerInputHandler
+    {
+        private NetworkInputData _networkInputData;
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Xr
+{
+    public partial class XrRigInterpolation
+    {
+        private Vector3 _correctionVector;
+    }
+}
