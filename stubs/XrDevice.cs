@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Fusion;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.XR;
@@ -33,15 +34,27 @@ namespace UnityEngine.XR
         public ScriptedXrDevice(Func<string, InputAction> findAction)
         {
             _findAction = findAction;
-            PlayerLoop.BeforeFrame += Apply;
         }
 
         /// <summary>Runs the script to its end (or until the game quits).</summary>
         public void Run(TextReader script)
         {
+            PlayerLoop.BeforeFrame += Apply;
+            try
+            {
+                RunLines(script);
+            }
+            finally
+            {
+                PlayerLoop.BeforeFrame -= Apply;
+            }
+        }
+
+        private void RunLines(TextReader script)
+        {
             for (string line; !Application.HasQuit && (line = script.ReadLine()) != null;)
             {
-                string[] words = line.Split('#')[0].Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                string[] words = Regex.Replace(line, @"(^|\s)#.*", "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 if (words.Length == 0) continue;
                 try
                 {

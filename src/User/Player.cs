@@ -105,8 +105,9 @@ namespace User
                 return;
             }
             var old = Health;
-            // Unlike IncreaseHealth there is no clamp here, so Health can go below zero.
             Health -= value;
+            // Health never drops below zero when hurt.
+            Health = Mathf.Clamp(Health, 0, maxHealth);
             _hitVignette.Hit();
             // The local hit sound plays only for the hit player; the networked effect, started by
             // the state authority, lets other clients hear it.

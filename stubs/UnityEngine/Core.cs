@@ -31,7 +31,7 @@ namespace UnityEngine
         public static bool isEditor { get; set; }
 
         /// <summary>Host-only: true once the game asked to quit.</summary>
-        public static bool HasQuit { get; internal set; }
+        public static bool HasQuit { get; set; }
 
         public static void Quit()
         {
@@ -150,5 +150,29 @@ namespace UnityEngine.Scripting
 {
     public sealed class PreserveAttribute : Attribute
     {
+    }
+}
+
+namespace UnityEngine
+{
+    /// <summary>Host-only: what the editor's inspector does to a prefab or scene object.</summary>
+    public static class Inspector
+    {
+        /// <summary>Sets a serialized field (or the backing field of a serialized property).</summary>
+        public static T Set<T>(this T target, string field, object value) where T : Object
+        {
+            for (Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                System.Reflection.FieldInfo info = type.GetField(field, Flags) ?? type.GetField($"<{field}>k__BackingField", Flags);
+                if (info == null) continue;
+                info.SetValue(target, value);
+                return target;
+            }
+
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+
+        private const System.Reflection.BindingFlags Flags = System.Reflection.BindingFlags.Instance |
+            System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
     }
 }

@@ -307,7 +307,7 @@ namespace UnityEngine
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public |
                                                            BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (field.IsNotSerialized || !(type.Assembly == engine || IsSerialized(type, field))) continue;
+                    if (field.IsDefined(typeof(NonSerializedAttribute)) || !(type.Assembly == engine || IsSerialized(type, field))) continue;
                     field.SetValue(to, Remap(field.GetValue(from), map));
                 }
             }
