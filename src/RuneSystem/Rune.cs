@@ -93,13 +93,13 @@ namespace RuneSystem
             // keeps indices 0, 3, 6, 9.
             foreach (var position in originalCoords.Where((x, i) => i % simplyfy == 0 || i == originalCoords.Count() - 1))
             {
-                // Each point is written as ",x/y" with invariant culture so decimal separators
+                // Each point is written as "x/y," with invariant culture so decimal separators
                 // don't depend on the machine locale.
-                sb.Append($",{Convert.ToString(position.x, CultureInfo.InvariantCulture)}/{Convert.ToString(position.y, CultureInfo.InvariantCulture)}");
+                sb.Append($"{Convert.ToString(position.x, CultureInfo.InvariantCulture)}/{Convert.ToString(position.y, CultureInfo.InvariantCulture)},");
             }
 
-            // Drops the last character, which is the separator of the final point, so an empty
-            // input would throw here.
+            // Drops the last character, the separator after the final point, so an empty input
+            // would throw here.
             sb.Length -= 1;
             sb.Append("\n");
             File.AppendAllText(filePath, sb.ToString());
