@@ -144,7 +144,7 @@ namespace UnityEngine.XR
             }
 
             string[] path = member.Split('.');
-            object value = go.components.FirstOrDefault(c => c.GetType().Name == path[0]);
+            object value = go.components.FirstOrDefault(c => IsNamed(c.GetType(), path[0]));
             foreach (string name in path.Skip(1))
             {
                 if (value == null) break;
@@ -163,6 +163,8 @@ namespace UnityEngine.XR
 
             Debug.Log($"[print] {label} {member} = {Format(value)}");
         }
+
+        private static bool IsNamed(Type type, string name) => type != null && (type.Name == name || IsNamed(type.BaseType, name));
 
         private static string Format(object value) => value switch
         {

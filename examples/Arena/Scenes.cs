@@ -28,7 +28,7 @@ namespace Arena
 {
     public static partial class Scenes
     {
-        public const int PlayerLayer = 6, GroundLayer = 7, GuiLayer = 8;
+        public const int PlayerLayer = 6, GroundLayer = 7, GuiLayer = 8, BorderLayer = 9, MeteorLayer = 10;
         public static readonly string[] Names = { "SinglePlayer", "Duel" };
 
         private static readonly string[] ActionNames =
@@ -43,6 +43,9 @@ namespace Arena
             LayerMask.DeclareLayer(PlayerLayer, "Player");
             LayerMask.DeclareLayer(GroundLayer, "Ground");
             LayerMask.DeclareLayer(GuiLayer, "GUI");
+            LayerMask.DeclareLayer(BorderLayer, "Border");
+            LayerMask.DeclareLayer(MeteorLayer, "Meteor");
+            Physics.IgnoreLayerCollision(BorderLayer, MeteorLayer);
             SceneManager.RegisterScene("SinglePlayer", () => Build(GameMode.Single));
             SceneManager.RegisterScene("Duel", () => Build(GameMode.Host));
         }
@@ -65,9 +68,9 @@ namespace Arena
             var floor = new GameObject("Floor") { layer = GroundLayer };
             floor.transform.position = new Vector3(0, -0.5f, 0);
             floor.AddComponent<BoxCollider>().size = new Vector3(40, 1, 40);
-            var border = new GameObject("Border") { tag = "Border" };
+            var border = new GameObject("Border") { tag = "Border", layer = BorderLayer };
             border.AddComponent<SphereCollider>().isTrigger = true;
-            border.transform.localScale = Vector3.one * 30;
+            border.transform.localScale = Vector3.one * 50;
             foreach (float z in new[] { -5f, 5f })
             {
                 var box = new GameObject("SpawnBox");
@@ -181,7 +184,7 @@ namespace Arena
             body.size = new Vector3(0.4f, 1.8f, 0.4f);
             character.AddComponent<NetworkRigidbody>().InterpolationTarget = character.transform;
             character.AddComponent<Character>().Set("headLockThreshold", 0.3f).Set("minFollowThreshold", 0.05f)
-                .Set("maxCamFollowSpeed", 2f).Set("camFollowSpeed", 2f).Set("hitParticleSystem", Particles("HitParticles"));
+                .Set("maxCamFollowSpeed", 1f).Set("camFollowSpeed", 2f).Set("hitParticleSystem", Particles("HitParticles"));
             GameObject model = Child(character, "Model");
             model.AddComponent<MeshRenderer>();
             var plane = Child(player, "DrawingPlane").AddComponent<DrawingPlane>();
@@ -196,7 +199,7 @@ namespace Arena
             var runeManager = player.AddComponent<RuneManager>().Set("drawingPlane", plane).Set("head", head)
                 .Set("saveRuneAction", Action("save"));
             player.AddComponent<SnapTurn>().Set("rightPrimary2DAxis", Action("right/stick"));
-            player.AddComponent<ContinuousMovement>();
+            player.AddComponent<ContinuousMovement>().Set("speed", 3f);
             player.AddComponent<Volume>().profile.Add<Vignette>();
             player.AddComponent<HitVignette>();
             player.AddComponent<Flashable>().Set("maxPostExposure", 4f);
@@ -254,7 +257,5 @@ namespace Arena
             rune.AddComponent<LineRenderer>();
             return rune.AddComponent<Rune>();
         }
-
-        private static SpellList SpellList() => ScriptableObject.CreateInstance<SpellList>().Set("spells", new SpellList.Spell[0]);
     }
 }

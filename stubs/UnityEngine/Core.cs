@@ -159,7 +159,7 @@ namespace UnityEngine
     public static class Inspector
     {
         /// <summary>Sets a serialized field (or the backing field of a serialized property).</summary>
-        public static T Set<T>(this T target, string field, object value) where T : Object
+        public static T Set<T>(this T target, string field, object value) where T : class
         {
             for (Type type = target.GetType(); type != null; type = type.BaseType)
             {

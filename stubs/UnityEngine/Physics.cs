@@ -217,6 +217,7 @@ namespace UnityEngine
     {
         private const float Skin = 1e-4f;
         private static HashSet<(Collider, Collider)> _contacts = new();
+        private static readonly HashSet<(int, int)> IgnoredLayers = new();
 
         public static Vector3 gravity { get; set; } = new(0, -9.81f, 0);
 
@@ -244,6 +245,13 @@ namespace UnityEngine
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask,
             QueryTriggerInteraction queryTriggerInteraction) =>
             Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
+
+        /// <summary>The project's layer collision matrix: these two layers neither collide nor trigger.</summary>
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            if (ignore) IgnoredLayers.UnionWith(new[] { (layer1, layer2), (layer2, layer1) });
+            else IgnoredLayers.ExceptWith(new[] { (layer1, layer2), (layer2, layer1) });
+        }
 
         internal static void Reset()
         {
@@ -275,7 +283,8 @@ namespace UnityEngine
                 for (int j = i + 1; j < colliders.Length; j++)
                 {
                     Collider a = colliders[i], b = colliders[j];
-                    if (a.attachedRigidbody is { } body && body == b.attachedRigidbody) continue;
+                    if (a.attachedRigidbody is { } body && body == b.attachedRigidbody ||
+                        IgnoredLayers.Contains((a.gameObject.layer, b.gameObject.layer))) continue;
                     if (!now.Contains((b, a)) && Overlap(a, b)) now.Add((a, b));
                 }
             }
@@ -315,19 +324,24 @@ namespace UnityEngine
         {
             if (step == Vector3.zero) return;
             Collider[] own = colliders.Where(c => c.attachedRigidbody == body && !c.isTrigger).ToArray();
-            var before = colliders.Where(c => !c.isTrigger && c.attachedRigidbody != body && own.Any(o => Overlap(o, c))).ToList();
-            body.transform.position += step;
-            foreach (Collider mine in own)
+            Collider[] others = colliders.Where(c => !c.isTrigger && c.attachedRigidbody != body && !own.Any(o => Overlap(o, c))).ToArray();
+            Vector3 start = body.transform.position;
+            (Collider, Collider) Blocking() => own.SelectMany(o => others.Where(c => Overlap(o, c)).Select(c => (o, c))).FirstOrDefault();
+            body.transform.position = start + step;
+            (Collider, Collider) blocking = Blocking();
+            if (blocking.Item1 == null) return;
+            // The body goes as far as it can without sinking in, so it rests against what blocked it.
+            float free = 0, blocked = 1;
+            for (int i = 0; i < 10; i++)
             {
-                foreach (Collider other in colliders.Where(c => !c.isTrigger && c.attachedRigidbody != body && !before.Contains(c)))
-                {
-                    if (!Overlap(mine, other)) continue;
-                    touching[(mine, other)] = body.velocity - Velocity(other);
-                    body.transform.position -= step;
-                    body.velocity = Vector3.zero;
-                    return;
-                }
+                body.transform.position = start + step * ((free + blocked) / 2);
+                if (Blocking().Item1 == null) free = (free + blocked) / 2;
+                else blocked = (free + blocked) / 2;
             }
+
+            body.transform.position = start + step * free;
+            touching[blocking] = body.velocity - Velocity(blocking.Item2);
+            body.velocity = Vector3.zero;
         }
 
         private static void Message(Collider collider, string message, object argument)
