@@ -114,9 +114,7 @@ namespace Spells
 
                 // Only rotate y-axis!
                 var forward = raycastTransform.forward;
-                // The y component is the indicator's world height, not zero, so the pitch grows
-                // with the ground height instead of staying flat.
-                raycastHitIndicator.rotation = Quaternion.LookRotation(new Vector3(forward.x, raycastHitIndicator.position.y, forward.z));
+                raycastHitIndicator.rotation = Quaternion.LookRotation(new Vector3(forward.x, 0, forward.z));
                 
                 if (spawnOnEndOfRaycast)
                 {

@@ -12,7 +12,7 @@ namespace Spells
         [Networked] public NetworkBool ShouldDespawn { get; set; }
         [Networked] private TickTimer TimeToDespawn { get; set; }
         /// <summary>
-        /// Holds the last restart duration; the log prints the serialized value instead.
+        /// Holds the last restart duration, which the log prints.
         /// </summary>
         [Networked] private float SecondsTillDespawn { get; set; }
 
@@ -37,7 +37,7 @@ namespace Spells
                 // ShouldDespawn is true.
                 if (TimeToDespawn.ExpiredOrNotRunning(Runner))
                 {
-                    Debug.Log($"Timed Despawn after {secondsTillDespawn}s");
+                    Debug.Log($"Timed Despawn after {SecondsTillDespawn}s");
                     Runner.SafeDespawn(Object);
                 }
             }

@@ -42,16 +42,13 @@ namespace Fusion
 
         internal object Input { get; private set; }
 
-        /// <summary>Registers the scene's network objects and joins the local player.</summary>
+        /// <summary>At the next tick (a start takes time): registers the scene's network objects and joins the local player.</summary>
         public Task StartGame(StartGameArgs args)
         {
             GameMode = args.GameMode;
             IsRunning = true;
             _events = GetComponent<NetworkEvents>();
             PlayerLoop.OnNetworkTick(Tick, RenderAll, true);
-            foreach (NetworkObject sceneObject in FindObjectsOfType<NetworkObject>()) Register(sceneObject, PlayerRef.None, null);
-            LocalPlayer = new PlayerRef(1);
-            Join(LocalPlayer);
             return Task.CompletedTask;
         }
 
@@ -182,6 +179,13 @@ namespace Fusion
 
         private void Tick()
         {
+            if (LocalPlayer == PlayerRef.None)
+            {
+                foreach (NetworkObject sceneObject in FindObjectsOfType<NetworkObject>()) Register(sceneObject, PlayerRef.None, null);
+                LocalPlayer = new PlayerRef(1);
+                Join(LocalPlayer);
+            }
+
             Simulation.Tick++;
             Input = null;
             if (_events != null)
