@@ -28,13 +28,20 @@ namespace Arena
         /// <summary>Loads the scene, then lets the scripted headset play it to the script's end.</summary>
         public static void Run(string scene, TextReader script, bool editor = false)
         {
+            Start(scene, editor);
+            Continue(script);
+        }
+
+        public static void Start(string scene, bool editor = false)
+        {
             Application.isEditor = editor;
             Application.HasQuit = false;
             UnityEngine.Random.InitState(0);
             Scenes.Register();
             SceneManager.LoadScene(scene);
             PlayerLoop.RunFrame();
-            new ScriptedXrDevice(name => Scenes.Actions[name]).Run(script);
         }
+
+        public static void Continue(TextReader script) => new ScriptedXrDevice(name => Scenes.Actions[name]).Run(script);
     }
 }

@@ -64,6 +64,12 @@ namespace Arena
         {
             GameObject bolt = SpellPrefab("DarkProjectile");
             Trigger<SphereCollider>(bolt, Vector3.one * 0.1f);
+            ParticleSystem trail = Particles("BoltTrail", bolt);
+            trail.loop = true;
+            ParticleSystem.MainModule main = trail.main;
+            main.stopAction = ParticleSystemStopAction.Callback;
+            trail.gameObject.AddComponent<ParticleSystemGarbageCollector>().Set("aliveCheck", bolt);
+            bolt.AddComponent<SaveParticleSystemsOnDestroy>();
             bolt.AddComponent<DarkProjectile>().Set("hitParticleSystem", Particles("DarkHitParticles")).Set("damage", 5f)
                 .Set("speed", 15f).Set("darkAudioMixerGroups", Groups()).Set("hitAudioClip", Clip("DarkHit")).Set("hitVolume", 0.8f);
             DespawnOnBorder(bolt);
@@ -180,6 +186,8 @@ namespace Arena
             projectile.AddComponent<CooldownTrigger>();
             Trigger<SphereCollider>(projectile, Vector3.one * 0.15f);
             Effect(projectile, "hitEffect", Particles("GravityHitParticles", projectile, false), "Play");
+            Particles("GravityTrail", projectile).loop = true;
+            projectile.AddComponent<SaveParticleSystemsOnDestroy>();
             projectile.AddComponent<GravityProjectile>().Set("damage", 10f).Set("hitAudioMixerGroups", Groups())
                 .Set("hitAudioClip", Clip("GravityHit")).Set("hitAudioVolume", 0.8f);
             DespawnOnBorder(projectile);
