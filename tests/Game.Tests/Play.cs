@@ -1,5 +1,8 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -13,14 +16,50 @@ namespace Game.Tests
     {
         public static readonly string Root = FindRoot();
 
-        public static string Run(string scene, string script, bool editor = false)
+        private static StringWriter _output;
+
+        public static string Run(string scene, string script, bool editor = false, string folder = null)
         {
-            var output = new StringWriter();
-            Debug.Output = output;
-            Directory.SetCurrentDirectory(Root);
-            Arena.Program.Run(scene, new StringReader(script), editor);
-            return output.ToString();
+            Start(scene, editor, folder);
+            return Continue(script);
         }
+
+        /// <summary>Loads the scene in that folder (the project's root when left out).</summary>
+        public static void Start(string scene, bool editor = false, string folder = null)
+        {
+            Debug.Output = _output = new StringWriter();
+            Directory.SetCurrentDirectory(folder ?? Root);
+            Arena.Program.Start(scene, editor);
+        }
+
+        /// <summary>Runs more of the device script; returns all that was printed since the start.</summary>
+        public static string Continue(string script)
+        {
+            Arena.Program.Continue(new StringReader(script));
+            Directory.SetCurrentDirectory(Root);
+            return _output.ToString();
+        }
+
+        private static readonly Dictionary<string, float[]> Shapes = new()
+        {
+            ["Dark"] = new[] { 0, 0, 0.1f, -0.2f, 0.2f, 0 },
+            ["Light"] = new[] { 0, 0, 0.2f, 0, 0, -0.2f, 0.2f, -0.2f },
+            ["Gravity"] = new[] { 0, 0, 0.2f, 0, 0.2f, -0.2f, 0, -0.2f, 0, 0 },
+            ["Phantom"] = new[] { 0, 0, 0.2f, 0, 0.1f, 0.2f, 0, 0 },
+            ["Strong"] = new[] { 0, 0, 0.05f, -0.2f, 0.1f, 0, 0.15f, -0.2f, 0.2f, 0 },
+            ["Defensive"] = new[] { 0, 0, 0, -0.2f, 0.15f, -0.2f },
+            ["U"] = new[] { 0, 0, 0, -0.2f, 0.2f, -0.2f, 0.2f, 0 }
+        };
+
+        /// <summary>The device moves that draw these runes one after another with that hand's trigger.</summary>
+        public static string Draw(string hand, params string[] runes) => string.Concat(runes.Select(rune =>
+        {
+            float[] p = Shapes[rune];
+            string Move(int i, string over) => FormattableString.Invariant($"{hand} {0.1f + p[i]} {1.5f + p[i + 1]} 0.4{over}\n");
+            var script = new StringBuilder(Move(0, "") + $"wait 0.1\npress {hand}/trigger\nwait 0.1\n");
+            for (int i = 2; i < p.Length; i += 2) script.Append(Move(i, " over 0.3")).Append("wait 0.3\n");
+            return script.Append($"wait 0.05\nrelease {hand}/trigger\nwait 0.2\n").ToString();
+        }));
 
         /// <summary>The values that `print NAME MEMBER` lines printed for that NAME[#N] and member, in order.</summary>
         public static string[] Values(string output, string target, string member) =>
