@@ -32,8 +32,11 @@ namespace Arena
             Continue(script);
         }
 
+        private static ScriptedXrDevice _device;
+
         public static void Start(string scene, bool editor = false)
         {
+            _device = new ScriptedXrDevice(name => Scenes.Actions[name]);
             Application.isEditor = editor;
             Application.HasQuit = false;
             UnityEngine.Random.InitState(0);
@@ -42,6 +45,7 @@ namespace Arena
             PlayerLoop.RunFrame();
         }
 
-        public static void Continue(TextReader script) => new ScriptedXrDevice(name => Scenes.Actions[name]).Run(script);
+        /// <summary>Runs more of a script, with the same headset as the start.</summary>
+        public static void Continue(TextReader script) => _device.Run(script);
     }
 }

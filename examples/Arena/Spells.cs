@@ -242,7 +242,8 @@ namespace Arena
             Effect(phantom, "followControllerLocalVisual");
             GameObject visual = Child(phantom, "Visual");
             visual.AddComponent<MeshRenderer>();
-            phantom.AddComponent<FollowController>().Set("visual", visual).Set("eulerX", 90f);
+            // Held, a weapon points along the controller; a shield stands upright.
+            phantom.AddComponent<FollowController>().Set("visual", visual).Set("eulerX", kind == typeof(PhantomShield) ? 0f : 90f);
             phantom.AddComponent<TimedDespawn>().Set("secondsTillDespawn", 10f);
             phantom.AddComponent<PhantomBase>().Set("heightAboveGround", 1.2f).Set("timeTillDespawnAfterDrop", 2f)
                 .Set("spawnParticleSystem", Particles("PhantomSpawn", phantom, false)).Set("despawnedAudioMixerGroups", Groups())
