@@ -35,6 +35,7 @@ namespace Arena
             { "left/trigger", "left/grab", "left/stick", "right/trigger", "right/grab", "right/stick", "menu", "save" };
 
         private static AudioMixerGroup _master;
+        private static Renderer _border;
 
         public static InputActionAsset Actions { get; private set; }
 
@@ -57,6 +58,8 @@ namespace Arena
             var mixer = new AudioMixer { name = "Master" };
             mixer.ExposeParameter("MasterVolume", 0f);
             _master = new AudioMixerGroup { name = "Master", audioMixer = mixer };
+            _border = GameObject.CreatePrefab("BorderVisual").AddComponent<MeshRenderer>();
+            _border.transform.localScale = Vector3.one * 50;
 
             var spellManager = new GameObject("SpellManager");
             spellManager.AddComponent<NetworkObject>();
@@ -177,6 +180,7 @@ namespace Arena
             player.AddComponent<NetworkObject>();
             GameObject head = Child(player, "Head", new Vector3(0, 1.7f, 0));
             head.AddComponent<FollowHeadset>();
+            head.AddComponent<BorderInstanceHandler>().Set("borderPrefab", _border);
             GameObject character = Child(player, "Character");
             character.layer = PlayerLayer;
             var body = character.AddComponent<BoxCollider>();
@@ -200,7 +204,9 @@ namespace Arena
                 .Set("saveRuneAction", Action("save"));
             player.AddComponent<SnapTurn>().Set("rightPrimary2DAxis", Action("right/stick"));
             player.AddComponent<ContinuousMovement>().Set("speed", 3f);
-            player.AddComponent<Volume>().profile.Add<Vignette>();
+            var vignette = player.AddComponent<Volume>();
+            vignette.weight = 0;
+            vignette.profile.Add<Vignette>().active = false;
             player.AddComponent<HitVignette>();
             player.AddComponent<Flashable>().Set("maxPostExposure", 4f);
 

@@ -152,9 +152,7 @@ namespace Arena
         {
             GameObject beam = SpellPrefab("LightBeamSpell");
             beam.AddComponent<CooldownTrigger>();
-            Renderer border = GameObject.CreatePrefab("BorderVisual").AddComponent<MeshRenderer>();
-            border.transform.localScale = Vector3.one * 50;
-            beam.AddComponent<BorderInstanceHandler>().Set("borderPrefab", border);
+            beam.AddComponent<BorderInstanceHandler>().Set("borderPrefab", _border);
             GameObject shaft = Child(beam, "Beam");
             shaft.transform.localScale = new Vector3(0.2f, 0.2f, 1f);
             GameObject beamCollider = Child(shaft, "BeamCollider");

@@ -28,6 +28,9 @@ namespace Game.Tests
         public static void Start(string scene, bool editor = false, string folder = null)
         {
             Debug.Output = _output = new StringWriter();
+            // Each start has no saved settings, in a folder of the tests' own.
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "arena-tests-" + Guid.NewGuid()));
+            PlayerPrefs.Reload();
             Directory.SetCurrentDirectory(folder ?? Root);
             Arena.Program.Start(scene, editor);
         }

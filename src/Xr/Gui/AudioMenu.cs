@@ -85,7 +85,8 @@ namespace Xr.Gui
             // gives 0.6, shown as "60%".
             var masterVolume = (accumulator / audioMixers.Count + 80) / 100;
 
-            volumeText.text = $"{masterVolume * 100}%";
+            // Seven significant digits, as Unity's runtime prints a float: 60.000004 reads 60.
+            volumeText.text = $"{masterVolume * 100:G7}%";
         }
     }
 }
