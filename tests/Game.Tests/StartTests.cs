@@ -57,5 +57,34 @@ print Head");
             Assert.True(Play.Near(new Vector3(0, 1.7f, -5), heads[0]));
             Assert.True(Play.Near(new Vector3(0, 1.7f, -4.4f), heads[1]));
         }
+    
+        [Fact]
+        public void WhenAPlayersHealthFallsToZeroTheRoundEndsAndStartsAgainInTheBoxes()
+        {
+            string fountain = Play.Draw("right", "Strong", "Dark") + "wait 2\n";
+            string output = Play.Run("Duel", "wait 3.5\njoin\nwait 0.2\n" + string.Concat(Enumerable.Repeat(fountain, 4)) + @"
+print SpawnBox#1 TextMeshPro.text
+print SpawnBox#2 TextMeshPro.text
+print Player(Clone)#2 Player.HeadLocked
+wait 3
+print SpawnBox#1 TextMeshPro.text
+print Player(Clone)#1 Player.Health
+print Player(Clone)#2 Player.Health
+print Player(Clone)#1 CooldownManager.IsCooldownActive
+print Player(Clone)#1 CooldownManager.CooldownTime
+print Character#1
+print Character#2");
+            Assert.Contains("[Player:1] Old: 25 New: 0", output);
+            Assert.Equal(new[] { "You won", "00:03" }, Play.Values(output, "SpawnBox#1", "TextMeshPro.text"));
+            Assert.Equal("You lost", Play.Values(output, "SpawnBox#2", "TextMeshPro.text").Single());
+            Assert.Equal("True", Play.Values(output, "Player(Clone)#2", "Player.HeadLocked").Single());
+            Assert.Equal("100", Play.Values(output, "Player(Clone)#1", "Player.Health").Single());
+            Assert.Equal("100", Play.Values(output, "Player(Clone)#2", "Player.Health").Single());
+            // Reset, not run out: a cooldown that ends keeps its time.
+            Assert.Equal("False", Play.Values(output, "Player(Clone)#1", "CooldownManager.IsCooldownActive").Single());
+            Assert.Equal("0", Play.Values(output, "Player(Clone)#1", "CooldownManager.CooldownTime").Single());
+            Assert.True(Play.Near(new Vector3(0, 0, -5), Play.Positions(output, "Character#1").Single()));
+            Assert.True(Play.Near(new Vector3(0, 0, 5), Play.Positions(output, "Character#2").Single()));
+        }
     }
 }
