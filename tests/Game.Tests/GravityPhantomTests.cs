@@ -84,11 +84,15 @@ wait 0.1
 release right/trigger
 wait 1.8
 right 0.3 1.3 0.4 0 0 0
-" + Play.Draw("right", "Strong", "Dark") + @"
-print DarkFountain(Clone)
-wait 1
+" + Play.Draw("right", "Gravity").Replace("wait 0.2\n", "wait 0.1\n") + @"
+print GravityProjectile(Clone)
+wait 0.3
+print GravityProjectile(Clone)
+wait 1.5
 print GravityField(Clone)");
-            Assert.Contains("[engine] spawned: GravityField(Clone) (input authority [Player:0])", output);
+            // The projectile, which flies level where the hand points, rises inside the field.
+            Vector3[] projectile = Play.Positions(output, "GravityProjectile(Clone)");
+            Assert.True(projectile[1].y > projectile[0].y + 0.5f);
             Assert.Contains("[engine] despawned: GravityField(Clone)", output);
             Assert.Contains("[print] GravityField(Clone)#1: not found", output);
         }
