@@ -85,7 +85,7 @@ namespace Fusion
         public byte Byte0;
         public byte Byte1;
         public byte Byte2;
-        public byte Byte3;
+
     }
 
     /// <summary>A target tick; CreateFromSeconds rounds up to whole ticks.</summary>

@@ -32,8 +32,6 @@ namespace Fusion
 
         public IEnumerable<PlayerRef> ActivePlayers => _players.ToArray();
 
-        public bool IsServer => true;
-
         public bool IsResimulation => false;
 
         public SimulationState Simulation { get; } = new();

@@ -17,8 +17,6 @@ namespace UnityEngine
 
         public static void LogWarning(object message) => Output.WriteLine("[warning] " + message);
 
-        public static void LogError(object message) => Output.WriteLine("[error] " + message);
-
         public static void LogException(Exception exception) =>
             Output.WriteLine($"[exception] {exception.GetType().Name}: {exception.Message}\n{exception.StackTrace}");
 

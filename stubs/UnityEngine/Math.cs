@@ -16,7 +16,6 @@ namespace UnityEngine
         }
 
         public static Vector2 zero => new Vector2(0f, 0f);
-        public static Vector2 one => new Vector2(1f, 1f);
         public static Vector2 negativeInfinity => new Vector2(float.NegativeInfinity, float.NegativeInfinity);
 
         public float magnitude => MathF.Sqrt(x * x + y * y);
@@ -32,7 +31,6 @@ namespace UnityEngine
         }
 
         public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
-        public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
 
         public static Vector2 ClampMagnitude(Vector2 v, float maxLength)
         {
@@ -83,9 +81,7 @@ namespace UnityEngine
         public static Vector3 up => new Vector3(0f, 1f, 0f);
         public static Vector3 down => new Vector3(0f, -1f, 0f);
         public static Vector3 forward => new Vector3(0f, 0f, 1f);
-        public static Vector3 back => new Vector3(0f, 0f, -1f);
         public static Vector3 right => new Vector3(1f, 0f, 0f);
-        public static Vector3 left => new Vector3(-1f, 0f, 0f);
 
         public float this[int index]
         {
@@ -153,8 +149,6 @@ namespace UnityEngine
         }
 
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-        public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(MathF.Min(a.x, b.x), MathF.Min(a.y, b.y), MathF.Min(a.z, b.z));
-        public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(MathF.Max(a.x, b.x), MathF.Max(a.y, b.y), MathF.Max(a.z, b.z));
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
@@ -357,32 +351,6 @@ namespace UnityEngine
             return new Quaternion(a.x * u + b.x * t, a.y * u + b.y * t, a.z * u + b.z * t, a.w * u + b.w * t).normalized;
         }
 
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            float d = Dot(a, b);
-            if (d < 0f)
-            {
-                b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-                d = -d;
-            }
-            if (d > 0.9995f)
-            {
-                return Lerp(a, b, t);
-            }
-            float theta = MathF.Acos(Mathf.Clamp(d, -1f, 1f));
-            float sinTheta = MathF.Sin(theta);
-            float wa = MathF.Sin((1f - t) * theta) / sinTheta;
-            float wb = MathF.Sin(t * theta) / sinTheta;
-            return new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb).normalized;
-        }
-
-        public static float Angle(Quaternion a, Quaternion b)
-        {
-            float d = MathF.Min(MathF.Abs(Dot(a, b)), 1f);
-            return d > 1f - 1e-6f ? 0f : MathF.Acos(d) * 2f * Mathf.Rad2Deg;
-        }
-
         public static Quaternion operator *(Quaternion a, Quaternion b)
         {
             return new Quaternion(
@@ -413,32 +381,20 @@ namespace UnityEngine
 
     public static class Mathf
     {
-        public const float PI = MathF.PI;
         public const float Deg2Rad = MathF.PI / 180f;
         public const float Rad2Deg = 180f / MathF.PI;
         public const float Epsilon = float.Epsilon;
-        public const float Infinity = float.PositiveInfinity;
 
         public static float Abs(float f) => MathF.Abs(f);
         public static int Abs(int value) => Math.Abs(value);
         public static float Min(float a, float b) => a < b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
         public static float Sqrt(float f) => MathF.Sqrt(f);
-        public static float Sin(float f) => MathF.Sin(f);
-        public static float Cos(float f) => MathF.Cos(f);
         public static float Tan(float f) => MathF.Tan(f);
-        public static float Asin(float f) => MathF.Asin(f);
-        public static float Acos(float f) => MathF.Acos(f);
-        public static float Atan2(float y, float x) => MathF.Atan2(y, x);
         public static float Pow(float f, float p) => MathF.Pow(f, p);
-        public static float Floor(float f) => MathF.Floor(f);
         public static int FloorToInt(float f) => (int)MathF.Floor(f);
         public static float Ceil(float f) => MathF.Ceiling(f);
-        public static int CeilToInt(float f) => (int)MathF.Ceiling(f);
-        // Banker's rounding (halves to even), as Unity.
-        public static float Round(float f) => MathF.Round(f);
         public static int RoundToInt(float f) => (int)MathF.Round(f);
-        public static float Sign(float f) => f >= 0f ? 1f : -1f;
 
         public static float Clamp(float value, float min, float max)
         {
@@ -449,23 +405,7 @@ namespace UnityEngine
             return value > max ? max : value;
         }
 
-        public static int Clamp(int value, int min, int max)
-        {
-            if (value < min)
-            {
-                return min;
-            }
-            return value > max ? max : value;
-        }
-
         public static float Clamp01(float value) => Clamp(value, 0f, 1f);
-
-        public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-
-        public static float InverseLerp(float a, float b, float value)
-        {
-            return a != b ? Clamp01((value - a) / (b - a)) : 0f;
-        }
 
         public static float SmoothStep(float from, float to, float t)
         {
@@ -473,91 +413,49 @@ namespace UnityEngine
             t = -2f * t * t * t + 3f * t * t;
             return to * t + from * (1f - t);
         }
-
-        public static bool Approximately(float a, float b)
-        {
-            return MathF.Abs(b - a) < MathF.Max(1e-6f * MathF.Max(MathF.Abs(a), MathF.Abs(b)), Epsilon * 8f);
-        }
-
-        public static float Repeat(float t, float length)
-        {
-            return Clamp(t - MathF.Floor(t / length) * length, 0f, length);
-        }
     }
 
     public struct Plane
     {
-        private Vector3 m_Normal;
-        private float m_Distance;
-
-        public Plane(Vector3 inNormal, Vector3 inPoint)
-        {
-            m_Normal = Vector3.Normalize(inNormal);
-            m_Distance = -Vector3.Dot(m_Normal, inPoint);
-        }
-
-        public Vector3 normal
-        {
-            get => m_Normal;
-            set => m_Normal = value;
-        }
-
-        public float distance
-        {
-            get => m_Distance;
-            set => m_Distance = value;
-        }
+        private Vector3 _normal;
+        private float _distance;
 
         public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint)
         {
-            m_Normal = Vector3.Normalize(inNormal);
-            m_Distance = -Vector3.Dot(m_Normal, inPoint);
+            _normal = Vector3.Normalize(inNormal);
+            _distance = -Vector3.Dot(_normal, inPoint);
         }
 
-        public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance;
+        public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(_normal, point) + _distance;
 
-        public Vector3 ClosestPointOnPlane(Vector3 point) => point - m_Normal * GetDistanceToPoint(point);
-
-        // Solve Dot(n, o + d*t) + distance = 0 for t; a hit counts only in front of the origin.
-        public bool Raycast(Ray ray, out float enter)
-        {
-            float denom = Vector3.Dot(ray.direction, m_Normal);
-            if (Mathf.Approximately(denom, 0f))
-            {
-                enter = 0f;
-                return false;
-            }
-            enter = -(Vector3.Dot(ray.origin, m_Normal) + m_Distance) / denom;
-            return enter > 0f;
-        }
+        public Vector3 ClosestPointOnPlane(Vector3 point) => point - _normal * GetDistanceToPoint(point);
     }
 
     public struct Ray
     {
-        private Vector3 m_Origin;
-        private Vector3 m_Direction;
+        private Vector3 _origin;
+        private Vector3 _direction;
 
         public Ray(Vector3 origin, Vector3 direction)
         {
-            m_Origin = origin;
-            m_Direction = direction.normalized;
+            _origin = origin;
+            _direction = direction.normalized;
         }
 
         public Vector3 origin
         {
-            get => m_Origin;
-            set => m_Origin = value;
+            get => _origin;
+            set => _origin = value;
         }
 
         public Vector3 direction
         {
-            get => m_Direction;
-            set => m_Direction = value.normalized;
+            get => _direction;
+            set => _direction = value.normalized;
         }
 
-        public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
+        public Vector3 GetPoint(float distance) => _origin + _direction * distance;
 
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "Origin: {0}, Dir: {1}", m_Origin, m_Direction);
     }
 
     public struct Color : IEquatable<Color>
@@ -584,13 +482,8 @@ namespace UnityEngine
         }
 
         public static Color white => new Color(1f, 1f, 1f, 1f);
-        public static Color black => new Color(0f, 0f, 0f, 1f);
         public static Color red => new Color(1f, 0f, 0f, 1f);
         public static Color green => new Color(0f, 1f, 0f, 1f);
-        public static Color blue => new Color(0f, 0f, 1f, 1f);
-        public static Color clear => new Color(0f, 0f, 0f, 0f);
-        public static Color yellow => new Color(1f, 0.92156863f, 0.015686275f, 1f);
-        public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
 
         public static Color Lerp(Color a, Color b, float t)
         {
@@ -598,8 +491,6 @@ namespace UnityEngine
             return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
         }
 
-        public static Color operator *(Color c, float d) => new Color(c.r * d, c.g * d, c.b * d, c.a * d);
-        public static Color operator +(Color x, Color y) => new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);
         public static bool operator ==(Color x, Color y) => x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a;
         public static bool operator !=(Color x, Color y) => !(x == y);
 
@@ -624,7 +515,7 @@ namespace UnityEngine
 
     public class Gradient
     {
-        private GradientColorKey[] m_Keys =
+        private GradientColorKey[] _keys =
         {
             new GradientColorKey(Color.white, 0f),
             new GradientColorKey(Color.white, 1f),
@@ -633,18 +524,18 @@ namespace UnityEngine
         // Stored as a sorted copy; the getter hands out a copy, as Unity does.
         public GradientColorKey[] colorKeys
         {
-            get => (GradientColorKey[])m_Keys.Clone();
+            get => (GradientColorKey[])_keys.Clone();
             set
             {
                 GradientColorKey[] keys = value == null ? new GradientColorKey[0] : (GradientColorKey[])value.Clone();
                 Array.Sort(keys, (p, q) => p.time.CompareTo(q.time));
-                m_Keys = keys;
+                _keys = keys;
             }
         }
 
         public Color Evaluate(float time)
         {
-            GradientColorKey[] keys = m_Keys;
+            GradientColorKey[] keys = _keys;
             if (keys.Length == 0)
             {
                 return Color.white;
@@ -668,33 +559,14 @@ namespace UnityEngine
 
     public static class Random
     {
-        private static global::System.Random s_Rng = new global::System.Random(0);
+        private static global::System.Random _rng = new global::System.Random(0);
 
         public static void InitState(int seed)
         {
-            s_Rng = new global::System.Random(seed);
+            _rng = new global::System.Random(seed);
         }
 
-        public static float value => s_Rng.NextSingle();
+        public static float Range(float min, float max) => min + (max - min) * _rng.NextSingle();
 
-        public static float Range(float min, float max) => min + (max - min) * s_Rng.NextSingle();
-
-        public static int Range(int min, int max) => max <= min ? min : s_Rng.Next(min, max);
-
-        // Rejection sampling: uniform inside the unit ball.
-        public static Vector3 insideUnitSphere
-        {
-            get
-            {
-                while (true)
-                {
-                    Vector3 p = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
-                    if (p.sqrMagnitude <= 1f)
-                    {
-                        return p;
-                    }
-                }
-            }
-        }
     }
 }

@@ -26,8 +26,6 @@ namespace UnityEngine
     {
         public Vector3 point { get; internal set; }
 
-        public Vector3 normal { get; internal set; }
-
         public float distance { get; internal set; }
 
         public Collider collider { get; internal set; }
@@ -37,12 +35,6 @@ namespace UnityEngine
 
     public class Collision
     {
-        public Collider collider { get; internal set; }
-
-        public GameObject gameObject => collider.gameObject;
-
-        public Vector3 relativeVelocity { get; internal set; }
-
         public Vector3 impulse { get; internal set; }
     }
 
@@ -76,13 +68,13 @@ namespace UnityEngine
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default;
-            if (!Hit(ray.origin, ray.direction, out float distance, out Vector3 normal) || distance > maxDistance) return false;
-            hitInfo = new RaycastHit { point = ray.GetPoint(distance), normal = normal, distance = distance, collider = this };
+            if (!Hit(ray.origin, ray.direction, out float distance) || distance > maxDistance) return false;
+            hitInfo = new RaycastHit { point = ray.GetPoint(distance), distance = distance, collider = this };
             return true;
         }
 
         /// <summary>Where a ray from outside enters this collider; a ray from inside hits nothing.</summary>
-        internal abstract bool Hit(Vector3 origin, Vector3 direction, out float distance, out Vector3 normal);
+        internal abstract bool Hit(Vector3 origin, Vector3 direction, out float distance);
     }
 
     public class BoxCollider : Collider
@@ -123,12 +115,11 @@ namespace UnityEngine
             return result;
         }
 
-        internal override bool Hit(Vector3 origin, Vector3 direction, out float distance, out Vector3 normal)
+        internal override bool Hit(Vector3 origin, Vector3 direction, out float distance)
         {
             Vector3 c = WorldCenter, half = Half;
             Vector3[] axes = Axes;
             float enter = float.NegativeInfinity, exit = float.PositiveInfinity;
-            normal = Vector3.zero;
             distance = 0;
             for (int i = 0; i < 3; i++)
             {
@@ -140,12 +131,7 @@ namespace UnityEngine
                 }
 
                 float t1 = (-half[i] - o) / d, t2 = (half[i] - o) / d;
-                if (Mathf.Min(t1, t2) > enter)
-                {
-                    enter = Mathf.Min(t1, t2);
-                    normal = axes[i] * -Mathf.Sign(d);
-                }
-
+                enter = Mathf.Max(enter, Mathf.Min(t1, t2));
                 exit = Mathf.Min(exit, Mathf.Max(t1, t2));
             }
 
@@ -177,12 +163,11 @@ namespace UnityEngine
             return offset.magnitude <= WorldRadius ? position : WorldCenter + offset.normalized * WorldRadius;
         }
 
-        internal override bool Hit(Vector3 origin, Vector3 direction, out float distance, out Vector3 normal)
+        internal override bool Hit(Vector3 origin, Vector3 direction, out float distance)
         {
             Vector3 offset = origin - WorldCenter;
             float b = Vector3.Dot(offset, direction), c = offset.sqrMagnitude - WorldRadius * WorldRadius;
             distance = -b - Mathf.Sqrt(Mathf.Max(0, b * b - c));
-            normal = (origin + direction * distance - WorldCenter).normalized;
             return c > 0 && b * b - c >= 0 && distance >= 0;
         }
     }
@@ -299,8 +284,8 @@ namespace UnityEngine
                 else if (a.attachedRigidbody is { isKinematic: false } || b.attachedRigidbody is { isKinematic: false })
                 {
                     Vector3 relative = touching.TryGetValue((a, b), out Vector3 v) ? v : Velocity(a) - Velocity(b);
-                    Message(a, "OnCollisionEnter", new Collision { collider = b, relativeVelocity = relative, impulse = relative * Mass(a, b) });
-                    Message(b, "OnCollisionEnter", new Collision { collider = a, relativeVelocity = -relative, impulse = -relative * Mass(a, b) });
+                    Message(a, "OnCollisionEnter", new Collision { impulse = relative * Mass(a, b) });
+                    Message(b, "OnCollisionEnter", new Collision { impulse = -relative * Mass(a, b) });
                 }
             }
 

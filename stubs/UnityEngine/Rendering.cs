@@ -76,8 +76,6 @@ namespace UnityEngine
         }
 
         public void SetPositions(Vector3[] positions) => _positions = positions.ToArray();
-
-        public Vector3 GetPosition(int index) => _positions[index];
     }
 
     public class Camera : Behaviour
@@ -121,8 +119,6 @@ namespace UnityEngine
         public bool playOnAwake { get; set; } = true;
 
         public bool loop { get; set; }
-
-        public bool isPlaying => Time.time < _emitUntil;
 
         public MainModule main => new(this);
 

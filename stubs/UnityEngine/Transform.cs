@@ -26,8 +26,6 @@ namespace UnityEngine
 
         public Transform root => _parent == null ? this : _parent.root;
 
-        public int childCount => children.Count;
-
         public Vector3 position
         {
             get => _parent == null ? localPosition : _parent.TransformPoint(localPosition);
@@ -58,8 +56,6 @@ namespace UnityEngine
 
         public Vector3 right => rotation * Vector3.right;
 
-        public Transform GetChild(int index) => children[index];
-
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         public Vector3 TransformPoint(Vector3 point) => position + TransformVector(point);
@@ -70,16 +66,6 @@ namespace UnityEngine
 
         public Vector3 InverseTransformVector(Vector3 vector) =>
             Vector3.Scale(Inverse(lossyScale), Quaternion.Inverse(rotation) * vector);
-
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-
-        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
-
-        public void SetPositionAndRotation(Vector3 newPosition, Quaternion newRotation)
-        {
-            rotation = newRotation;
-            position = newPosition;
-        }
 
         public void Rotate(Vector3 axis, float angle) => localRotation *= Quaternion.AngleAxis(angle, axis);
 
