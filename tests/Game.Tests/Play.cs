@@ -40,6 +40,8 @@ namespace Game.Tests
         {
             Arena.Program.Continue(new StringReader(script));
             Directory.SetCurrentDirectory(Root);
+            // An exception in a message is logged and the frame goes on, as in Unity: a test fails on it.
+            Assert.DoesNotContain("[exception]", _output.ToString());
             return _output.ToString();
         }
 
