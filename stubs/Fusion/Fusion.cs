@@ -169,15 +169,15 @@ namespace Fusion
     {
         private readonly List<T> _items = new();
 
-        internal NetworkLinkedList(int capacity) => Capacity = capacity;
+        private readonly int _capacity;
 
-        public int Capacity { get; }
+        internal NetworkLinkedList(int capacity) => _capacity = capacity;
 
         public int Count => _items.Count;
 
         public void Add(T item)
         {
-            if (_items.Count < Capacity) _items.Add(item);
+            if (_items.Count < _capacity) _items.Add(item);
         }
 
         public bool Remove(T item) => _items.Remove(item);

@@ -24,9 +24,9 @@ namespace Fusion
         private List<Type> _order;
         private NetworkEvents _events;
 
-        public GameMode GameMode { get; private set; }
+        private GameMode _gameMode;
 
-        public bool IsRunning { get; private set; }
+        private bool _running;
 
         public PlayerRef LocalPlayer { get; private set; }
 
@@ -43,8 +43,8 @@ namespace Fusion
         /// <summary>At the next tick (a start takes time): registers the scene's network objects and joins the local player.</summary>
         public Task StartGame(StartGameArgs args)
         {
-            GameMode = args.GameMode;
-            IsRunning = true;
+            _gameMode = args.GameMode;
+            _running = true;
             _events = GetComponent<NetworkEvents>();
             PlayerLoop.OnNetworkTick(Tick, RenderAll, true);
             return Task.CompletedTask;
@@ -53,7 +53,7 @@ namespace Fusion
         /// <summary>Host-only: a player joins from another machine (they send no input).</summary>
         public void AddRemotePlayer()
         {
-            if (GameMode != GameMode.Host) Debug.LogWarning("Only a host can be joined.");
+            if (_gameMode != GameMode.Host) Debug.LogWarning("Only a host can be joined.");
             else Join(new PlayerRef(_players.Count + 1));
         }
 
@@ -66,8 +66,8 @@ namespace Fusion
 
         public void Shutdown()
         {
-            if (!IsRunning) return;
-            IsRunning = false;
+            if (!_running) return;
+            _running = false;
             PlayerLoop.OnNetworkTick(Tick, RenderAll, false);
         }
 

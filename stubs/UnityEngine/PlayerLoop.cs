@@ -18,8 +18,6 @@ namespace UnityEngine
         public static float fixedDeltaTime => 0.02f;
 
         public static float time { get; internal set; }
-
-        public static int frameCount { get; internal set; }
     }
 
     /// <summary>Host-only: runs the frames that the Unity player would run.</summary>
@@ -41,7 +39,6 @@ namespace UnityEngine
         public static void RunFrame()
         {
             SceneManager.LoadPending();
-            Time.frameCount++;
             Time.time += Time.deltaTime;
             BeforeFrame?.Invoke();
             foreach (MonoBehaviour behaviour in PendingStart.ToArray())

@@ -110,7 +110,7 @@ namespace UnityEngine
         private static readonly List<ParticleSystem> Playing = new();
         [NonSerialized] private float _emitUntil = float.NegativeInfinity;
         [NonSerialized] private float _aliveUntil = float.NegativeInfinity;
-        private float _duration = 1f;
+        private readonly float _duration = 1f;
         private float _startLifetime = 1f;
         private ParticleSystemStopAction _stopAction;
         private ParticleSystemShapeType _shapeType;
@@ -190,12 +190,6 @@ namespace UnityEngine
             {
                 get => _system._startLifetime;
                 set => _system._startLifetime = value.constant;
-            }
-
-            public float duration
-            {
-                get => _system._duration;
-                set => _system._duration = value;
             }
         }
 

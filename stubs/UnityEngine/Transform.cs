@@ -54,8 +54,6 @@ namespace UnityEngine
 
         public Vector3 up => rotation * Vector3.up;
 
-        public Vector3 right => rotation * Vector3.right;
-
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         public Vector3 TransformPoint(Vector3 point) => position + TransformVector(point);
