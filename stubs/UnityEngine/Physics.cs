@@ -304,7 +304,7 @@ namespace UnityEngine
         private static float Mass(Collider a, Collider b) =>
             a.attachedRigidbody is { isKinematic: false } body ? body.mass : b.attachedRigidbody.mass;
 
-        /// <summary>A move that would sink the body into a solid collider is undone and the body stops.</summary>
+        /// <summary>A move that would sink the body into a solid collider ends where it touches, and the body stops.</summary>
         private static void Move(Rigidbody body, Vector3 step, Collider[] colliders, Dictionary<(Collider, Collider), Vector3> touching)
         {
             if (step == Vector3.zero) return;
