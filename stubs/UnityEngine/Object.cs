@@ -180,8 +180,6 @@ namespace UnityEngine
             set => gameObject.name = value;
         }
 
-        public string tag => gameObject.tag;
-
         public bool CompareTag(string value) => gameObject.CompareTag(value);
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
