@@ -197,5 +197,13 @@ wait 0.5");
             Assert.Contains("Timed Despawn after 10s", output);
             Assert.Contains("[print] PhantomWeapon(Clone)#1: not found", output);
         }
+    
+        [Fact]
+        public void AHeldPhantomOutlivesItsTime()
+        {
+            string output = Play.Run("SinglePlayer", "wait 3.5\n" + Play.Draw("right", "Phantom") + Grab + "wait 11\nprint PhantomWeapon(Clone)\n");
+            Assert.DoesNotContain("Timed Despawn", output);
+            Assert.Single(Play.Positions(output, "PhantomWeapon(Clone)"));
+        }
     }
 }
