@@ -29,7 +29,7 @@ namespace Arena
                 Spell(Grenade("DarkSmokeGrenade", typeof(DarkSmokeGrenade)), 2f, "Dark", "Defensive"),
                 Spell(Aim("LightBeamAim", LightBeam(), false), 1f, "Light"),
                 Spell(Grenade("LightFlashBang", typeof(LightFlashBang)), 2f, "Light", "Strong"),
-                Spell(Aim("LightHealingFieldAim", HealingField(), true), 2f, "Light", "Defensive"),
+                Spell(HealingField(), 2f, "Light", "Defensive"),
                 Spell(GravityProjectile(), 1f, "Gravity"),
                 Spell(GravityMeteor(), 2f, "Gravity", "Strong"),
                 Spell(Aim("GravityFieldAim", GravityField(), true), 2f, "Gravity", "Defensive"),

@@ -30,6 +30,12 @@ namespace Game.Tests
             Assert.Equal(7, Count(output, "[engine] particle system played: DarkHitParticles(Clone)"));
             Assert.Equal(7, Count(output, "[engine] sound played: DarkHit"));
             Assert.Contains("[engine] despawned: DarkProjectilesSpell(Clone)", output);
+            // Turned away (yaw 180), the same V is drawn before the head, mirrored in the world: the bolts fly off behind.
+            output = Play.Continue("head 0 1.6 0 0 180 0\nwait 0.2\n" + Play.Draw("right", "Dark").Replace("right 0.", "right -0.").Replace(" 0.4", " -0.4") +
+                "wait 2.5\nprint Player(Clone)#2 Player.Health");
+            Assert.Equal(14, Count(output, "[engine] spawned: DarkProjectile(Clone)"));
+            string[] healths = Play.Values(output, "Player(Clone)#2", "Player.Health");
+            Assert.Equal(healths[0], healths[1]);
         }
 
         [Fact]
@@ -139,12 +145,7 @@ print Player(Clone) Flashable._colorAdjustments.postExposure");
         {
             string output = Play.Run("SinglePlayer", "wait 3.5\npress left/stick 0 1\nwait 2.5\nrelease left/stick\nwait 0.5\n" +
                 Play.Draw("right", "Strong", "Dark") + "wait 2\n" + Play.Draw("right", "Defensive", "Light") + @"
-right 0.3 1.3 0.4 45 0 0
-wait 0.3
-press right/trigger
-wait 0.1
-release right/trigger
-wait 1.05
+wait 0.9
 print Player(Clone) Player.Health
 wait 1
 print Player(Clone) Player.Health

@@ -13,13 +13,14 @@ namespace Game.Tests
         private const string Duel = "wait 3.5\njoin\nwait 0.2\n";
         private const string Grab = "right 0 1.2 0.5 over 0.3\nwait 0.4\npress right/grab\nwait 0.2\n";
 
-        /// <summary>The second player (who sends no input) casts the spell of those runes, turned that way.</summary>
-        private static void OtherCasts(Quaternion rotation, params string[] runes)
+        /// <summary>The second player (who sends no input) turns its head that way and casts the spell of those runes.</summary>
+        private static void OtherCasts(Quaternion headRotation, params string[] runes)
         {
             var manager = Object.FindObjectOfType<SpellManager>();
             var list = (SpellList)typeof(SpellManager).GetField("spellList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manager);
-            manager.CastSpell(manager.Runner.ActivePlayers.Last(), list.GetSpell(new HashSet<string>(runes)).SpellPrefab, null,
-                Vector3.zero, rotation);
+            PlayerRef other = manager.Runner.ActivePlayers.Last();
+            manager.Runner.GetPlayerObject(other).GetComponent<User.Player>().Head.rotation = headRotation;
+            manager.CastSpell(other, list.GetSpell(new HashSet<string>(runes)).SpellPrefab, null, Vector3.zero, Quaternion.identity);
         }
 
         [Fact]

@@ -155,10 +155,10 @@ print Visual(Clone)");
         [Fact]
         public void AnAimFollowsTheHandAndItsTriggerCastsAtTheRaysEnd()
         {
-            string output = Play.Run("SinglePlayer", Start + Play.Draw("right", "Defensive", "Light") + @"
+            string output = Play.Run("SinglePlayer", Start + Play.Draw("right", "Defensive", "Gravity") + @"
 right 0.3 1.3 0.4 45 0 0
 wait 0.3
-print LightHealingFieldAim(Clone)
+print GravityFieldAim(Clone)
 print RightController
 print Ray MeshRenderer.enabled
 print HitIndicator
@@ -166,20 +166,20 @@ print HitIndicator MeshRenderer.enabled
 print Player(Clone) RuneManager.MayDraw
 press right/trigger
 wait 0.2
-print LightHealingField(Clone)
+print GravityField(Clone)
 release right/trigger
 wait 0.1
-print LightHealingFieldAim(Clone)
+print GravityFieldAim(Clone)
 print Player(Clone) CooldownManager.IsCooldownActive
 wait 2
 print Player(Clone) RuneManager.MayDraw");
-            Assert.True(Play.Near(Play.Positions(output, "RightController").Single(), Play.Positions(output, "LightHealingFieldAim(Clone)").Single()));
+            Assert.True(Play.Near(Play.Positions(output, "RightController").Single(), Play.Positions(output, "GravityFieldAim(Clone)").Single()));
             // The ray from the hand pitched down 45 degrees reaches the floor 1.3 m ahead.
             Assert.True(Play.Near(new Vector3(0.3f, 0, -3.3f), Play.Positions(output, "HitIndicator").Single(), 0.05f));
             Assert.Contains("rotation (0.00, 0.00, 0.00)", output.Split('\n').Single(l => l.StartsWith("[print] HitIndicator#1: position")));
             Assert.Equal("True", Play.Values(output, "HitIndicator", "MeshRenderer.enabled").Single());
-            Assert.Contains("[engine] spawned: LightHealingField(Clone) (input authority [Player:0])", output);
-            Assert.Contains("[print] LightHealingFieldAim(Clone)#1: not found", output);
+            Assert.Contains("[engine] spawned: GravityField(Clone) (input authority [Player:0])", output);
+            Assert.Contains("[print] GravityFieldAim(Clone)#1: not found", output);
             Assert.Equal("True", Play.Values(output, "Player(Clone)", "CooldownManager.IsCooldownActive").Single());
             Assert.Equal(new[] { "False", "True" }, Play.Values(output, "Player(Clone)", "RuneManager.MayDraw"));
         }

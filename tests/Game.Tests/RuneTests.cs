@@ -63,6 +63,8 @@ print Player(Clone) RuneManager.CurrentSpellModifier");
             // The finished rune and the stroke in progress, in the same tick.
             Assert.Equal(2, output.Split('\n').Count(l => l.StartsWith("[engine] despawned: Rune(Clone)")));
             Assert.Equal(new[] { "Defensive", "Normal" }, Play.Values(output, "Player(Clone)", "RuneManager.CurrentSpellModifier"));
+            // The cancelled stroke's effect stops, though its trigger is still held.
+            Assert.Contains("[engine] particle system stopped: DrawDefensive", output);
         }
 
         [Fact]

@@ -121,12 +121,9 @@ namespace RuneSystem.Drawing
 
         private void DrawingEnded()
         {
-            // The rune is handed over before CancelDrawing clears CurrentRune.
+            // The rune is handed over before CancelDrawing clears CurrentRune and stops the effect.
             runeManager.AddRune(CurrentRune);
             CancelDrawing();
-            if (CurrentEffect == null) return;
-
-            CurrentEffect.StopEffect();
         }
 
         public void CancelDrawing()
@@ -136,6 +133,9 @@ namespace RuneSystem.Drawing
             CurrentRune = null;
             LastPosition = Vector2.negativeInfinity;
             RuneDrawingEnded?.Invoke(this);
+            if (CurrentEffect == null) return;
+
+            CurrentEffect.StopEffect();
         }
     }
 }

@@ -47,6 +47,7 @@ namespace Spells.Dark {
 			}
 
 			this.transform.position = new Vector3(headPosition.x, this.spawnHeightAboveGround, headPosition.z) + headTransform.forward * 0.5f;
+			this.transform.rotation = headTransform.rotation;
 		}
 
 		public override void Spawned() {
