@@ -49,8 +49,8 @@ namespace Xr
                 return;
             }
 
-            // While held, enters and exits are not recorded, so the set keeps what it held at the
-            // moment of the grab.
+            // While held, enters are not recorded; exits always are, so a hand that moved away
+            // cannot grab after the drop.
             if (HandToFollow != null)
             {
                 return;
@@ -69,11 +69,6 @@ namespace Xr
         private void OnTriggerExit(Collider other)
         {
             if (Object == null || !Object.IsValid)
-            {
-                return;
-            }
-
-            if (HandToFollow != null)
             {
                 return;
             }

@@ -35,8 +35,9 @@ namespace Xr
             // both transforms are found.
             if (!_foundXrRig)
             {
-                _xrRig = _player.XRRigInstance.transform;
-                _xrHead = _xrRig.GetComponentInChildren<TrackedPoseDriver>().transform;
+                _xrRig = _player.XRRigInstance != null ? _player.XRRigInstance.transform : null;
+                var poseDriver = _xrRig != null ? _xrRig.GetComponentInChildren<TrackedPoseDriver>() : null;
+                _xrHead = poseDriver != null ? poseDriver.transform : null;
                 if (_xrRig != null && _xrHead != null)
                 {
                     _foundXrRig = true;

@@ -101,6 +101,14 @@ print Player(Clone)#2 Player.Health");
             Assert.True(fade[0] > 0.8f && fade[1] < 0.5f);
             Assert.Contains("[engine] sound played: LightBeam volume 0.64 at (0.10, 1.30, -4.60)", output);
             Assert.Contains("[print] LightBeamSpell(Clone)#1: not found", output);
+
+            // A wall 19.5 m ahead, past half the way to the border, halves the beam's reach instead.
+            Play.Start("Duel");
+            var wall = new GameObject("Wall").AddComponent<BoxCollider>();
+            wall.transform.position = new Vector3(0, 1.5f, 15);
+            wall.size = new Vector3(5, 5, 0.2f);
+            string walled = Play.Continue(Duel + Play.Draw("right", "Light") + "right 0.1 1.3 0.4 0 0 0\nwait 0.3\npress right/trigger\nwait 0.1\nprint Beam\n");
+            Assert.True(Play.Near(new Vector3(0.1f, 1.3f, 5.2f), Play.Positions(walled, "Beam").Single(), 0.1f));
         }
 
         [Fact]

@@ -26,7 +26,13 @@ namespace Game.Tests
         [Fact]
         public void TheGravityProjectileSteersWhereTheHandPointsAndHurtsWhatItHits()
         {
-            string output = Play.Run("Duel", Duel + Play.Draw("right", "Gravity").Replace("wait 0.2\n", "wait 0.1\n") + @"
+            Play.Start("Duel");
+            Play.Continue(Duel);
+            // The other player's body has a second collider: both are entered at once, and hurt once.
+            var body = Object.FindObjectsOfType<User.Character>().Single(c => c.transform.position.z > 0).gameObject.AddComponent<BoxCollider>();
+            body.center = new Vector3(0, 0.9f, 0);
+            body.size = new Vector3(0.4f, 1.8f, 0.4f);
+            string output = Play.Continue(Play.Draw("right", "Gravity").Replace("wait 0.2\n", "wait 0.1\n") + @"
 print GravityProjectile(Clone)
 right 0.3 1.3 0.4 0 20 0
 wait 0.5
@@ -40,6 +46,7 @@ wait 2");
             Assert.Equal("5", Play.Values(output, "GravityProjectile(Clone)", "GravityProjectile.Velocity.magnitude").Single());
             Assert.True(Play.Positions(output, "GravityProjectile(Clone)")[1].x > 0.5f);
             Assert.Contains("[Player:1] Old: 100 New: 90", output);
+            Assert.DoesNotContain("[Player:1] Old: 90", output);
             Assert.Contains("[engine] particle system played: GravityHitParticles", output);
             Assert.Matches(@"sound played: GravityHit volume 0.64 at .*\n\[engine\] despawned: GravityProjectile\(Clone\)", output);
         }
@@ -55,7 +62,9 @@ wait 2.5
 print Player(Clone)#2 Player.Health
 print GravityMeteor(Clone)");
             Assert.True(Play.Near(new Vector3(0, 0.01f, 5), Play.Positions(output, "HitMarker").Single()));
-            Assert.True(Play.Positions(output, "Meteor(Clone)").Single().y > 8);
+            // It falls at 45 degrees onto the marker: as far before it as above it.
+            Vector3 meteor = Play.Positions(output, "Meteor(Clone)").Single();
+            Assert.True(meteor.y > 8 && Mathf.Abs(meteor.y - 0.01f - (5 - meteor.z)) < 0.1f);
             Assert.Equal("70", Play.Values(output, "Player(Clone)#2", "Player.Health").Single());
             Assert.Contains("[engine] particle system played: MeteorImpact", output);
             Assert.Contains("[engine] despawned: Meteor(Clone)", output);

@@ -1,6 +1,9 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.Audio;
+using UnityEngine.InputSystem;
+using Cursor = Xr.Gui.Cursor;
 using Xunit;
 
 namespace Game.Tests
@@ -26,6 +29,35 @@ print AudioMenu TextMeshPro.text
 " + Click("0.6", "1.6") + "print RightController LineRenderer.enabled\nprint AudioMenu TextMeshPro.text\n");
             Assert.Equal(new[] { "False", "True" }, Play.Values(output, "RightController", "LineRenderer.enabled"));
             Assert.Equal(new[] { "80%", "85%" }, Play.Values(output, "AudioMenu", "TextMeshPro.text"));
+        }
+
+        [Fact]
+        public void APressReachesEachHandlerOnceAndNoneOfAGoneButtonOrFromAGoneCursor()
+        {
+            // Loaded again, the scene's cursors hold no handler of the last one's destroyed buttons.
+            Play.Run("SinglePlayer", Start);
+            Play.Start("SinglePlayer");
+            Play.Continue(Start + "right 0.6 1.6 0.3 0 0 0\nwait 0.1\n");
+            Cursor right = Object.FindObjectsOfType<Cursor>().Single(c => c.name == "RightController");
+            var handlers = (System.Delegate)typeof(Cursor).GetField("OnTriggered", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(right);
+            Assert.DoesNotContain(handlers.GetInvocationList(), h => h.Target is Object target && target == null);
+
+            // A handler subscribed before a new cursor's Start reaches it once a press.
+            var added = new GameObject("AddedCursor");
+            added.transform.position = right.transform.position;
+            added.transform.rotation = right.transform.rotation;
+            added.AddComponent<LineRenderer>();
+            Cursor cursor = added.AddComponent<Cursor>().Set("guiLayer", Arena.Scenes.GuiLayer)
+                .Set("activationInputAction", new InputActionProperty(Arena.Scenes.Actions["right/trigger"]));
+            int presses = 0;
+            Cursor.SubscribeOnTriggeredToAllCursors((sender, _) => presses += sender == cursor ? 1 : 0);
+            const string press = "wait 0.1\npress right/trigger\nwait 0.1\nrelease right/trigger\nwait 0.1\n";
+            Play.Continue(press);
+            Assert.Equal(1, presses);
+            // Once destroyed, it takes no more presses.
+            Object.Destroy(added);
+            Play.Continue(press);
+            Assert.Equal(1, presses);
         }
 
         [Fact]

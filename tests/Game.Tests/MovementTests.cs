@@ -38,7 +38,7 @@ wait 0.1");
         }
 
         [Fact]
-        public void TeleportNeedsTheTeleportLayerAndTheHeadsViewAndABlockedReleaseIsTriedAgain()
+        public void TeleportNeedsTheTeleportLayerAndTheHeadsViewAndABlockedReleaseIsNotTriedAgain()
         {
             Play.Start("SinglePlayer");
             Play.Continue(Start);
@@ -57,9 +57,10 @@ wait 0.1");
             string blocked = Play.Continue("wait 0.1\nprint TeleportMarker(Clone)\nrelease right/stick\nwait 0.1\nprint Character\n");
             Assert.EndsWith("[print] TeleportMarker(Clone)#1: not found", blocked.Split('\n').Where(l => l.Contains("Marker")).Last());
             Assert.True(Play.Near(new Vector3(0, 0, -5), Play.Positions(blocked, "Character").Last()));
+            // Once the wall is gone, no teleport comes without a new release.
             Object.Destroy(wall.gameObject);
-            string retried = Play.Continue("wait 0.1\nprint Character\n");
-            Assert.True(Play.Near(target, Play.Positions(retried, "Character").Last(), 0.1f));
+            string cleared = Play.Continue("wait 0.1\nprint Character\n");
+            Assert.True(Play.Near(new Vector3(0, 0, -5), Play.Positions(cleared, "Character").Last()));
         }
 
         [Fact]
@@ -150,6 +151,21 @@ print Visual(Clone)");
             string velocity = Play.Values(output, "DarkSmokeGrenade(Clone)", "Rigidbody.velocity").Single();
             float[] v = velocity.Trim('(', ')').Split(", ").Select(float.Parse).ToArray();
             Assert.True(v[2] > 3f && v[1] > 0.5f);
+
+            // A hand that touched it at the grab and moved away while it was held cannot grab it after the drop.
+            output = Play.Run("Duel", Start + Play.Draw("right", "Defensive", "Dark") + @"
+left 0 1.0 0.5 over 0.3
+right 0 1.0 0.5 over 0.3
+wait 0.4
+press right/grab
+wait 0.2
+left -0.6 1.3 0.3 over 0.3
+wait 0.4
+release right/grab
+wait 0.2
+press left/grab
+wait 0.2");
+            Assert.Single(output.Split('\n'), l => l == "Grab now");
         }
 
         [Fact]

@@ -63,7 +63,7 @@ namespace RuneSystem.Drawing
             if (CurrentRune == null) return;
 
             // The first sample of a stroke only seeds LastPosition and is not added.
-            if (LastPosition != Vector2.negativeInfinity)
+            if (!float.IsNegativeInfinity(LastPosition.x))
                 CurrentRune.AddLineSegment(tipCurrentPosition);
 
             LastPosition = tipCurrentPosition;

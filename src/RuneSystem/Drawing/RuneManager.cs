@@ -153,7 +153,8 @@ namespace RuneSystem.Drawing
 
                 ClearRunes();
 
-                foreach (LineTracker tracker in _activeTrackers)
+                // A copy: CancelDrawing ends the stroke, which takes its tracker off the list.
+                foreach (LineTracker tracker in _activeTrackers.ToList())
                 {
                     Rune rune = tracker.CurrentRune;
                     if (rune == null) continue;

@@ -75,12 +75,12 @@ namespace Spells.Gravity
 			// spawnHeight 50 and target y 0 gives 50 units back.
 			var maxRange = (spawnHeight - centerPoint.y) / Mathf.Tan(45 * Mathf.Deg2Rad);
 			// Yaw of the direction from the world origin to the target, turned 180 degrees, so the
-			// start point is offset along that line.
+			// start point is offset from the target along that line.
 			var rotation = Quaternion.LookRotation(centerPoint).eulerAngles.y + 180;
 
 			var limitedRangeVector = new Vector3(centerPoint.x, spawnHeight, centerPoint.z + maxRange);
-			StartPosition = Vector3Utils.RotatePointAroundPivot(limitedRangeVector, Vector3.up * limitedRangeVector.y,
-				Quaternion.Euler(0, rotation, 0));
+			StartPosition = Vector3Utils.RotatePointAroundPivot(limitedRangeVector,
+				new Vector3(centerPoint.x, limitedRangeVector.y, centerPoint.z), Quaternion.Euler(0, rotation, 0));
 			// Constant velocity chosen so the straight flight covers the distance in
 			// timeTillImpact seconds.
 			Velocity = (centerPoint - StartPosition) / timeTillImpact;
@@ -152,6 +152,9 @@ namespace Spells.Gravity
 
 		public void ScheduleForDespawn()
 		{
+			// Scheduled once: a later hit or block neither restarts the effects nor the timer.
+			if (TimerTillDespawn.IsRunning)
+				return;
 			MeteorAlive = false;
 			MeteorTrail.StopEffect();
 			HideMeteor.StartEffect();

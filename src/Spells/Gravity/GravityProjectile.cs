@@ -44,9 +44,9 @@ namespace Spells.Gravity {
 			
 			// player hit
 			Character character = other.gameObject.GetComponent<Character>();
-			if (character != null) {
-				// Damage goes to the Player found above the Character; a trigger on a non-player
-				// solid object still ends the projectile below.
+			if (character != null && !Hit) {
+				// Damage goes to the Player found above the Character, once: contacts after the hit
+				// do no more. A trigger on a non-player solid object still ends the projectile below.
 				character.GetComponentInParent<Player>().DecreaseHealth(this.damage);
 			}
 			
@@ -112,6 +112,7 @@ namespace Spells.Gravity {
 			// despawn if player never hit something (e.g. dropped on the floor)
 			if (Vector3.Distance(transform.position, Vector3.zero) >= 100.0f) {
 				this.Runner.Despawn(this.Object);
+				return;
 			}
 			
 			// Movement only advances on peers that have input for this object; the orb stays put

@@ -82,9 +82,9 @@ namespace Spells.Light
             // Spawned uses Scale.z * 2 for the beam length.
             originDistanceMaxSpaceToFill /= 2;
             
-            // find distance to collider
+            // find distance to collider, anywhere up to the border
             int layerMask = ~(1 << LayerMask.NameToLayer("Player"));
-            bool hit = Physics.Raycast(origin, direction, out hitInfo, originDistanceMaxSpaceToFill,
+            bool hit = Physics.Raycast(origin, direction, out hitInfo, originDistanceMaxSpaceToFill * 2,
                     layerMask);
             float distanceToHit = Vector3.Distance(origin, hitInfo.point);
             float initialDistance = hit ? distanceToHit / 2  : originDistanceMaxSpaceToFill;

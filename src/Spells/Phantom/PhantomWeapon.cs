@@ -88,6 +88,10 @@ namespace Spells.Phantom
 
         public override void Despawned(NetworkRunner runner, bool hasState)
         {
+            // The owner outlives the weapon, so its health no longer reaches it.
+            NetworkObject owner = runner.GetPlayerObject(Object.InputAuthority);
+            if (owner != null)
+                owner.GetComponent<User.Player>().HealthChanged -= OnHealthChanged;
             Instantiate(despawnParticleSystem, transform.position + transform.up * 0.75f,
                 transform.rotation);
         }

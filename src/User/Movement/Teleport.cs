@@ -121,15 +121,16 @@ namespace User.Movement
                 if (Physics.Raycast(new Ray(origin, LastHitPosition - origin), out RaycastHit hit, 500,
                     layerMask, QueryTriggerInteraction.Ignore) && Vector3.Distance(hit.point, LastHitPosition) < 0.001f)
                 {
-                    // Cooldown starts before the move, and UpWasPressed is only cleared on
-                    // success, so a blocked target can be retried on a later release.
+                    // Cooldown starts before the move.
                     _cooldownManager.ActivateCooldown(cooldown);
                     // The old position is stored for the effect that draws from start to target.
                     OldCharacterPosition = _character.position;
                     _character.position = LastHitPosition;
                     _teleportEffect.StartEffect();
-                    UpWasPressed = false;
                 }
+
+                // A blocked release is not tried again: a teleport needs a new aim and release.
+                UpWasPressed = false;
 
                 // The preview is cleared on release whether or not the teleport happened.
                 if (Object.HasInputAuthority)

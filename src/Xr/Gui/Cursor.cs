@@ -27,6 +27,8 @@ namespace Xr.Gui
 
         private LineRenderer _lineRenderer;
 
+        private System.Action<InputAction.CallbackContext> _onActivationStarted;
+
         public bool IsActive { get; set; }
 
         private void Start()
@@ -37,7 +39,7 @@ namespace Xr.Gui
             activationInputAction.action.Enable();
             // A press only fires if the ray hit GUI on the last Update. The hit stored then is
             // passed on.
-            activationInputAction.action.started += _ =>
+            activationInputAction.action.started += _onActivationStarted = _ =>
             {
                 if (!IsActive)
                 {
@@ -49,10 +51,20 @@ namespace Xr.Gui
                     OnTriggered?.Invoke(this, _lastHit);
                 }
             };
+            // Handlers of destroyed objects are dropped, so they reach no new cursor.
+            _eventHandlers.RemoveAll(eventHandler => eventHandler.Target is Object target && target == null);
             foreach (var eventHandler in _eventHandlers)
             {
+                // Removed first: one subscribed before this Start reached this cursor already.
+                OnTriggered -= eventHandler;
                 OnTriggered += eventHandler;
             }
+        }
+
+        private void OnDestroy()
+        {
+            // The action outlives this cursor, so a destroyed cursor takes no more presses.
+            activationInputAction.action.started -= _onActivationStarted;
         }
 
         private void Update()
