@@ -74,24 +74,24 @@ namespace RuneSystem
             var drawingPlaneTransform = DrawingPlane.transform;
             // Stored points are 2D in plane-local space; they are lifted back to world space
             // through the plane's current transform, so moving the plane moves the drawn line.
-            Vector3[] currentCoords2 = OriginalPositions
+            Vector3[] worldPositions = OriginalPositions
                 .Take(PositionCount)
                 .Select(x => drawingPlaneTransform.TransformPoint(x))
                 .ToArray();
 
-            _lineRenderer.positionCount = currentCoords2.Length;
-            _lineRenderer.SetPositions(currentCoords2);
+            _lineRenderer.positionCount = worldPositions.Length;
+            _lineRenderer.SetPositions(worldPositions);
         }
 
-        public static void SerializeCoords(string filePath, Vector2[] originalCoords, int simplyfy = 1)
+        public static void SerializeCoords(string filePath, Vector2[] originalCoords, int simplify = 1)
         {
-            if(simplyfy < 1) simplyfy = 1;
+            if(simplify < 1) simplify = 1;
             var sb = new StringBuilder();
 
 
-            // Keeps every simplyfy-th point plus the last one. For 10 points and simplyfy 3 this
+            // Keeps every simplify-th point plus the last one. For 10 points and simplify 3 this
             // keeps indices 0, 3, 6, 9.
-            foreach (var position in originalCoords.Where((x, i) => i % simplyfy == 0 || i == originalCoords.Count() - 1))
+            foreach (var position in originalCoords.Where((x, i) => i % simplify == 0 || i == originalCoords.Count() - 1))
             {
                 // Each point is written as "x/y," with invariant culture so decimal separators
                 // don't depend on the machine locale.

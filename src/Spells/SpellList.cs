@@ -29,11 +29,11 @@ namespace Spells
         public Spell GetSpell(HashSet<string> runeNames)
         {
             // Only consider spells with the same amount of runes
-            var realNameSpells = spells.Where(spell => spell.RuneNames.Length == runeNames.Count);
+            var candidateSpells = spells.Where(spell => spell.RuneNames.Length == runeNames.Count);
 
             // Try to find matching spell
             var correct = true;
-            foreach (var spell in realNameSpells)
+            foreach (var spell in candidateSpells)
             {
                 // Runes of this spell
                 var spellRuneNames = spell.RuneNames;

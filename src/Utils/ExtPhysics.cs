@@ -39,13 +39,13 @@ namespace Utils
             // The first step is 1/smoothness metres long, so smoothness must be positive. Example:
             // smoothness 10 gives 0.1 m steps.
             Vector3 diff = direction.normalized / smoothness;
-            List<Vector3> point = new List<Vector3>();
+            List<Vector3> curvePoints = new List<Vector3>();
             float distance = 0;
             do
             {
                 // Each step's start point is recorded. The end point of the final step is never
                 // added.
-                point.Add(end);
+                curvePoints.Add(end);
                 start = end;
                 // Each step adds gravity * fixedDeltaTime / smoothness², and diff carries it
                 // forward, so the path bends more and more. Example: gravity (0,-9.81,0),
@@ -56,7 +56,7 @@ namespace Utils
             } while (!Physics.Raycast(start, diff, out hit, diff.magnitude, layerMask) && distance < maxDistance);
 
             hitInfo = hit;
-            points = point;
+            points = curvePoints;
             // This repeats the last segment's raycast, so it is true only when the loop ended on a
             // hit. On a miss, hitInfo holds the empty result.
             return Physics.Raycast(start, diff, diff.magnitude, layerMask);

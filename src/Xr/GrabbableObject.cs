@@ -14,12 +14,12 @@ namespace Xr
     [OrderAfter(typeof(FollowController))]
     public class GrabbableObject : NetworkBehaviour
     {
-        public delegate void OnGrabEvenHandler();
-        public delegate void OnDropEvenHandler();
+        public delegate void OnGrabEventHandler();
+        public delegate void OnDropEventHandler();
 
-        public event OnDropEvenHandler Grab;
+        public event OnGrabEventHandler Grab;
 
-        public event OnGrabEvenHandler Drop;
+        public event OnDropEventHandler Drop;
 
         /// <summary>
         /// Hands whose trigger colliders currently touch this object. Only these can grab it.

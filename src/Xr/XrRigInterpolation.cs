@@ -68,9 +68,9 @@ namespace Xr
             {
                 // Head lock: horizontal move toward the character's head point, vertical from the
                 // tick correction. Capped at 5 units per second.
-                var head = _rigidbodyVisual.TransformPoint(_character.LocalHeadPosition) - _xrHead.position;
-                head.y = _correctionVector.y;
-                _xrRig.position += Vector3.ClampMagnitude(head, 5.0f * Time.deltaTime);
+                var headOffset = _rigidbodyVisual.TransformPoint(_character.LocalHeadPosition) - _xrHead.position;
+                headOffset.y = _correctionVector.y;
+                _xrRig.position += Vector3.ClampMagnitude(headOffset, 5.0f * Time.deltaTime);
                 return;
             }
 

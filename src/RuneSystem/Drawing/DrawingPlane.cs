@@ -23,8 +23,8 @@ namespace RuneSystem.Drawing
         /// </summary>
         public void UpdatePlane()
         {
-            var parentTransformCached = transform;
-            _drawingPlane.SetNormalAndPosition(parentTransformCached.forward, parentTransformCached.position);
+            var cachedTransform = transform;
+            _drawingPlane.SetNormalAndPosition(cachedTransform.forward, cachedTransform.position);
         }
 
         public Vector2 ProjectToPlane(Vector3 point)

@@ -127,7 +127,7 @@ namespace RuneSystem.Drawing
 
                     {
 
-                        Rune.SerializeCoords(@"./Assets/Resources/runes.txt", _lastRuneOriginalPositions, simplyfy: 5);
+                        Rune.SerializeCoords(@"./Assets/Resources/runes.txt", _lastRuneOriginalPositions, simplify: 5);
 
                     }
 

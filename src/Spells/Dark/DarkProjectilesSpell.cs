@@ -55,7 +55,7 @@ namespace Spells.Dark {
 			
 			this.GetComponent<CooldownTrigger>().Trigger();
 			
-			SpellManager sm = FindObjectOfType<SpellManager>();
+			SpellManager spellManager = FindObjectOfType<SpellManager>();
 			for (int i = 0; i < this.projectileCount; i++) {
 				// Each bolt gets a random offset within spawnOffset on x and y and spawnOffsetZ on
 				// z, relative to this object.
@@ -69,7 +69,7 @@ namespace Spells.Dark {
 				
 				// Bolts are cast as separate spells owned by the same input authority, which their
 				// self-hit check relies on.
-				sm.CastSpell(Object.InputAuthority, darkProjectilePrefab, null, globalSpawnPos, globalSpawnRot);
+				spellManager.CastSpell(Object.InputAuthority, darkProjectilePrefab, null, globalSpawnPos, globalSpawnRot);
 			}
 			// Plays once per cast at the caster's position, not once per bolt.
 			this.spawnAudioClip.PlayClipAtPoint(transform.position, spawnVolume, darkAudioMixerGroups);

@@ -60,13 +60,13 @@ namespace Spells.Gravity
 						Runner.GetPlayerObject(playerRef).GetComponent<Player>().Health)
 					.Where(playerRef => playerRef != Object.InputAuthority);
 
-				var initializer =
+				var target =
 					otherPlayers.FirstOrDefault();
-				var hit = ExtPhysics.RaycastToGround(Runner.GetPlayerObject(initializer).GetComponent<Player>().Head.position);
+				var groundPosition = ExtPhysics.RaycastToGround(Runner.GetPlayerObject(target).GetComponent<Player>().Head.position);
 
 				// Hit marker stays where it is if the ground raycast misses.
-				if (hit != null)
-					this.hit.position = hit.Value + Vector3.up * 0.01f;
+				if (groundPosition != null)
+					hit.position = groundPosition.Value + Vector3.up * 0.01f;
 			}
 
 			Vector3 centerPoint = hit.position;

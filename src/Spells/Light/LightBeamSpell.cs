@@ -93,8 +93,8 @@ namespace Spells.Light
             
             // Set transform position and scale 
             spellTransform.localPosition += Vector3.forward * initialDistance;
-            Vector3 initalScale = spellTransform.localScale;
-            spellTransform.localScale = new Vector3(initalScale.x, initalScale.y, initialDistance);
+            Vector3 initialScale = spellTransform.localScale;
+            spellTransform.localScale = new Vector3(initialScale.x, initialScale.y, initialDistance);
             thisTransform.position = origin;
             // Scale carries the computed size to every client through Spawned.
             Scale = spellTransform.localScale;

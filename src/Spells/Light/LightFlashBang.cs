@@ -74,8 +74,8 @@ namespace Spells.Light
                 float dotRange = 1f - dotProductThreshold;
                 // Flash time scales linearly with how directly the player looks; with threshold
                 // 0.5, a dot of 0.75 gives half maxFlashTime.
-                float dotPith = (dotProduct - dotProductThreshold) / dotRange;
-                float flashTime = maxFlashTime * dotPith;
+                float lookFactor = (dotProduct - dotProductThreshold) / dotRange;
+                float flashTime = maxFlashTime * lookFactor;
                 Runner.GetPlayerObject(playerRef).GetComponentInChildren<User.Flashable>().Flash(flashTime);
             }
 

@@ -16,12 +16,12 @@ namespace User.Movement
             rightPrimary2DAxis.action.Enable();
             rightPrimary2DAxis.action.performed += context =>
             {
-                Vector2 float2 = context.ReadValue<Vector2>();
+                Vector2 stickValue = context.ReadValue<Vector2>();
                 // A turn fires only when the stick leaves the center and is pushed more sideways
                 // than vertically, so holding it gives one 45 degree turn.
-                if (_lastValue == Vector2.zero && float2 != Vector2.zero && Mathf.Abs(float2.x) > Mathf.Abs(float2.y))
+                if (_lastValue == Vector2.zero && stickValue != Vector2.zero && Mathf.Abs(stickValue.x) > Mathf.Abs(stickValue.y))
                 {
-                    if (float2.x > 0)
+                    if (stickValue.x > 0)
                     {
                         Turn(45);
                     }
@@ -30,7 +30,7 @@ namespace User.Movement
                         Turn(-45);
                     }
                 }
-                _lastValue = float2;
+                _lastValue = stickValue;
             };
         }
 

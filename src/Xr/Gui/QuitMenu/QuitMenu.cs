@@ -121,13 +121,13 @@ namespace Xr.Gui.QuitMenu
         {
             var buttons = FindObjectsOfType<XrButton>();
 
-            var notPartOfTheMenu = buttons.All(button =>
+            var allPartOfTheMenu = buttons.All(button =>
             {
                 var parent = button.transform;
 
                 while (parent.parent != null)
                 {
-                    parent = parent.parent.transform;
+                    parent = parent.parent;
 
                     if (parent == transform)
                     {
@@ -138,7 +138,7 @@ namespace Xr.Gui.QuitMenu
                 return false;
             });
 
-            return notPartOfTheMenu;
+            return allPartOfTheMenu;
         }
     }
 }
