@@ -25,10 +25,10 @@ namespace Spells.Light
 	        if (Object == null || !Object.IsValid)
                 return;
             
-            var player = other.gameObject.GetComponent<User.Character>();
+            var character = other.gameObject.GetComponent<User.Character>();
 
-            if (player != null)
-                _playersToHeal.Add(player.GetComponentInParent<User.Player>());
+            if (character != null)
+                _playersToHeal.Add(character.GetComponentInParent<User.Player>());
         }
         
         public void OnChildTriggerExit(Collider other)
@@ -36,10 +36,10 @@ namespace Spells.Light
 	        if (Object == null || !Object.IsValid)
                 return;
             
-            var player = other.gameObject.GetComponent<User.Character>();
+            var character = other.gameObject.GetComponent<User.Character>();
 
-            if (player != null)
-                _playersToHeal.Remove(player.GetComponentInParent<User.Player>());
+            if (character != null)
+                _playersToHeal.Remove(character.GetComponentInParent<User.Player>());
         }
 
         public void Init()
