@@ -3,7 +3,6 @@ using Fusion;
 using UnityEngine;
 using User;
 using VFX;
-using ExtPhysics = Utils.ExtPhysics;
 using Xr;
 using Utils;
 

@@ -31,7 +31,7 @@ namespace Spells
             
             // No matching spell yields no cooldown and a null prefab, so the overload below
             // returns without spawning or calling onSucceeded.
-            CooldownTrigger.Cooldown? cooldown = spell != null ? new CooldownTrigger.Cooldown(cooldownManager, spell.Cooldown) : (CooldownTrigger.Cooldown?)null;
+            CooldownTrigger.Cooldown? cooldown = spell != null ? new CooldownTrigger.Cooldown(cooldownManager, spell.Cooldown) : null;
             CastSpell(inputAuthority, spell?.SpellPrefab, onSucceeded, Vector3.zero, Quaternion.identity, cooldown);
         }
 

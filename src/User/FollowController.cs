@@ -91,7 +91,7 @@ namespace User
 
             // Covers a late join or respawn where Following was already set before this client
             // spawned; the effect start callback would not fire for a state that began earlier.
-            if ((bool)Following && Object.HasInputAuthority)
+            if (Following && Object.HasInputAuthority)
             {
                 CreateLocalVisual();
                 OnStartFollowing(_localVisual);
@@ -128,7 +128,7 @@ namespace User
 
         public override void FixedUpdateNetwork()
         {
-            if (!(bool)Following)
+            if (!Following)
             {
                 return;
             }

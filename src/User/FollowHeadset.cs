@@ -39,7 +39,7 @@ namespace User
 
                 // With the head locked, the view is pinned to the character's head point and keeps
                 // its last rotation instead of tracking the headset.
-                if (_foundPlayer && (bool)_player.HeadLocked)
+                if (_foundPlayer && _player.HeadLocked)
                 {
                     cachedTransform.position = _character.transform.TransformPoint(_character.LocalHeadPosition);
                 }

@@ -33,7 +33,6 @@ namespace Utils
             }
 
 
-            RaycastHit hit;
             Vector3 start = origin;
             Vector3 end = origin;
             // The first step is 1/smoothness metres long, so smoothness must be positive. Example:
@@ -53,9 +52,8 @@ namespace Utils
                 end = start + diff + gravityDirection * Time.fixedDeltaTime / (smoothness * smoothness);
                 diff = end - start;
                 distance += diff.magnitude;
-            } while (!Physics.Raycast(start, diff, out hit, diff.magnitude, layerMask) && distance < maxDistance);
+            } while (!Physics.Raycast(start, diff, out hitInfo, diff.magnitude, layerMask) && distance < maxDistance);
 
-            hitInfo = hit;
             points = curvePoints;
             // This repeats the last segment's raycast, so it is true only when the loop ended on a
             // hit. On a miss, hitInfo holds the empty result.

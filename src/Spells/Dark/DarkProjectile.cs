@@ -34,13 +34,11 @@ namespace Spells.Dark {
 			
 			// player hit
 			Character character = other.gameObject.GetComponent<Character>();
-			// self hit
-			bool charNotNull = character != null;
 			// Contacts with the caster's own character are ignored, so the bolt keeps flying.
-			if (charNotNull && character.Object.InputAuthority == Object.InputAuthority) return;
+			if (character != null && character.Object.InputAuthority == Object.InputAuthority) return;
 			
 			//Everyone except self, hit:
-			if (charNotNull) {
+			if (character != null) {
 				character.GetComponentInParent<Player>().DecreaseHealth(this.damage);
 			} 
 			this.Runner.SafeDespawn(Object);

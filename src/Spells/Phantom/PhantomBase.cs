@@ -51,8 +51,7 @@ namespace Spells.Phantom
             else
             {
                 Velocity += acceleration * Runner.DeltaTime;
-                var t = transform; 
-                t.position += Vector3.up * (Velocity * Runner.DeltaTime);
+                transform.position += Vector3.up * (Velocity * Runner.DeltaTime);
             }
                 
         }
